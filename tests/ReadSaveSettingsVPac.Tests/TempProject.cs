@@ -1,15 +1,10 @@
 using System;
 using System.IO;
-using Xunit;
-
-// The simulated controllers (EXOLINE_SIM) and the static state of Common and EXOnameSupport are
-// shared by the whole process.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace ReadSaveSettingsVPac.Tests
 {
     /// <summary>
-    /// A temporary folder holding a simulated controller at PLA 1, ELA 2 (see stubs/EXO/Controller.cs),
+    /// Tests don't run in parallel (xunit.runner.json): EXOLINE_SIM and the shared name client are
+    /// process-wide. A temporary folder holding a simulated controller at PLA 1, ELA 2 (see stubs/EXO/Controller.cs),
     /// which EXOLINE_SIM points at while the test runs.
     /// </summary>
     internal sealed class TempProject : IDisposable
