@@ -68,10 +68,13 @@ namespace EXO
             return fields.Length > keyFields ? string.Join(" ", fields, 0, keyFields) : null;
         }
 
-        /// <summary>Reads the value held under key; sets OutFlags (0 on success) as EXOline does.</summary>
-        internal static bool Get(byte PLA, byte ELA, string key, out string value, ref uint OutFlags)
+        /// <summary>
+        /// Reads memory.txt and finds the line of key; sets OutFlags (0 on success) as EXOline does.
+        /// </summary>
+        private static bool Find(byte PLA, byte ELA, string key, out string[] lines, out int index, ref uint OutFlags)
         {
-            value = null;
+            lines = null;
+            index = -1;
             string folder = Folder(PLA, ELA);
             if (folder == null)
             {
@@ -79,25 +82,21 @@ namespace EXO
                 return false;
             }
             string memory = Path.Combine(folder, "memory.txt");
-            string line = File.Exists(memory) ? File.ReadAllLines(memory).FirstOrDefault(l => KeyOf(l) == key) : null;
-            if (line == null)
-            {
-                OutFlags = ModError(NoAddress);
-                return false;
-            }
-            value = line.Substring(key.Length + 1);
-            OutFlags = 0;
-            return true;
+            lines = File.Exists(memory) ? File.ReadAllLines(memory) : new string[0];
+            index = Array.FindIndex(lines, l => KeyOf(l) == key);
+            OutFlags = index < 0 ? ModError(NoAddress) : 0;
+            return index >= 0;
         }
 
         /// <summary>Reads the value held under key and converts it to the type asked for.</summary>
         internal static bool Read<T>(byte PLA, byte ELA, string key, ref T value, ref uint OutFlags, Func<string, T> convert)
         {
-            string text;
-            if (!Get(PLA, ELA, key, out text, ref OutFlags)) return false;
+            string[] lines;
+            int index;
+            if (!Find(PLA, ELA, key, out lines, out index, ref OutFlags)) return false;
             try
             {
-                value = convert(text);
+                value = convert(lines[index].Substring(key.Length + 1));
                 return true;
             }
             catch (Exception e) when (e is FormatException || e is OverflowException)
@@ -110,13 +109,11 @@ namespace EXO
         /// <summary>Writes value back into memory.txt in place of the value held under key.</summary>
         internal static bool Set(byte PLA, byte ELA, string key, string value, ref uint OutFlags)
         {
-            string old;
-            if (!Get(PLA, ELA, key, out old, ref OutFlags)) return false;
-            string memory = Path.Combine(Folder(PLA, ELA), "memory.txt");
-            string[] lines = File.ReadAllLines(memory);
-            int index = Array.FindIndex(lines, l => KeyOf(l) == key);
+            string[] lines;
+            int index;
+            if (!Find(PLA, ELA, key, out lines, out index, ref OutFlags)) return false;
             lines[index] = key + " " + value;
-            File.WriteAllLines(memory, lines);
+            File.WriteAllLines(Path.Combine(Folder(PLA, ELA), "memory.txt"), lines);
             return true;
         }
 
