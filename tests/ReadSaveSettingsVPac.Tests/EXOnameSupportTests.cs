@@ -12,7 +12,8 @@ namespace ReadSaveSettingsVPac.Tests
         {
             var project = new TempProject(memory);
             project.Write("EXOnam.txt", "module C1 1 2", "module C9 9 9", "dpac C1 Settings.dpe 10",
-                "variable C1.Temp 10 4 R V", "variable C1.Mode 10 8 I V", "variable C1.Missing 10 40 I V", "variable C9.Temp 10 4 R V");
+                "variable C1.Temp 10 4 R V", "variable C1.Mode 10 8 I V", "variable C1.Missing 10 40 I V", "variable C9.Temp 10 4 R V",
+                "variable C1.Code 10 12 I C");
             return project;
         }
 
@@ -33,6 +34,10 @@ namespace ReadSaveSettingsVPac.Tests
                 Assert.Equal(CommStatus.ApplicationError, unknown.Status);
                 Assert.Equal("The variable does not exist.", unknown.StatusMsg);
                 Assert.Equal(CommStatus.ApplicationError, ReadControllerVariable(unknown).ReadStatus);
+
+                var codeFile = GetVariableItem(project.Root, "C1", "Code");
+                Assert.Equal(CommStatus.OK, codeFile.Status);
+                Assert.Equal(EXO.EXOcom.DataClass.EXOcUnknown, codeFile.DataClass);
             }
         }
 

@@ -93,7 +93,8 @@ namespace ExoConfig.Support
 
         /// <summary>
         /// Indexed by the EXODataClass value, so entries must stay in that enum's order. EXOcQPac
-        /// maps to EXOcVPac and EXOcLocal maps to EXOcQPac.
+        /// maps to EXOcVPac, EXOcLocal maps to EXOcQPac, and EXOcCodeFile, which has no EXOcom
+        /// class, maps to EXOcUnknown.
         /// </summary>
         public static EXOcom.DataClass[] ToEXOcomDataClass =
         {
@@ -103,6 +104,7 @@ namespace ExoConfig.Support
             EXOcom.DataClass.EXOcBPac,
             EXOcom.DataClass.EXOcText,
             EXOcom.DataClass.EXOcQPac,
+            EXOcom.DataClass.EXOcUnknown,
         };
 
         /// <summary>
