@@ -48,7 +48,7 @@ namespace ReadSaveSettingsVPac
         /// Finds the ln of the data file that belongs to a file name. A ".dpe" name is looked up as
         /// ".cdp" and any other name as ".ctx", using the part before the first dot. The file name
         /// must contain a dot, or indexing the split throws. It returns false when the controller
-        /// reports ln 0 or a value above 256.
+        /// reports ln 0 or a value above 255.
         /// </summary>
         internal static bool GetLn(byte PLA, byte ELA, UIntPtr port, string path, string filename, out byte OutLn)
         {
@@ -81,7 +81,7 @@ namespace ReadSaveSettingsVPac
             ln = 0;
             EXOcom.GetFileAttrH(PLA, ELA, (byte)Common.activePartition, (int)fileNumber, 6102, ref ln, 0x80000000, ref err, "", port);
 
-            if (ln > 256 || ln == 0)
+            if (ln > 255 || ln == 0)
             {
                 return false;
             }
@@ -117,7 +117,7 @@ namespace ReadSaveSettingsVPac
                 EXOnameSupport.GetFileLn(path, filename, PLA, ELA, out ln);
             }
 
-            if (ln > 256 || ln == 0)
+            if (ln > 255 || ln == 0)
             {
                 return false;
             }
@@ -144,8 +144,14 @@ namespace ReadSaveSettingsVPac
             {
                 LoadHelper helper = new LoadHelper(mainW);
                 loader.ProgressCallback = (EXOREPSLoader.IREPSProgressCallback)helper;
-                loader.MoveFromController(path + "\\" + filename, filenumber);
-                loader.Dispose();
+                try
+                {
+                    loader.MoveFromController(path + "\\" + filename, filenumber);
+                }
+                finally
+                {
+                    loader.Dispose();
+                }
                 return true;
             }
             loader.Dispose();
@@ -827,12 +833,12 @@ namespace ReadSaveSettingsVPac
         /// <summary>
         /// With pretty print, the JSON is built in memory and written through EXOfile with the same
         /// flag that GetFileEncodingInflag gives for UTF-8. Without it, the compact text goes
-        /// through WriteFileString. The result is true when the file was written. If the
-        /// pretty-print file cannot be opened, saveTo stays true.
+        /// through WriteFileString. The result is true when the file was written, and false when
+        /// it cannot be opened.
         /// </summary>
         internal static bool WriteJSONfile(JsonObject json, string path, bool prettyPrint = false)
         {
-            bool saveTo = true;
+            bool saveTo = false;
 
             if (prettyPrint)
             {
@@ -852,7 +858,7 @@ namespace ReadSaveSettingsVPac
 
                     // Ensure directory and file are created
                     EnsureDirectory(path);
-                    EXOfile file = EXOfile.OpenWrite(path, 0x20200000, ref err, "");
+                    EXOfile file = EXOfile.OpenWrite(TranslatePath(path), 0x20200000, ref err, "");
                     // Write to file
                     if (file != null)
                     {
@@ -892,10 +898,15 @@ namespace ReadSaveSettingsVPac
 
                 var objJstream = new StreamReader(file);
                 JsonTextReader objJson = new JsonTextReader(objJstream);
-                jRoot = (JsonObject)JsonConvert.Import(objJson);
-
-                objJson.Close();
-                objJstream.Close();
+                try
+                {
+                    jRoot = (JsonObject)JsonConvert.Import(objJson);
+                }
+                finally
+                {
+                    objJson.Close();
+                    objJstream.Close();
+                }
             }
 
             return jRoot;

@@ -79,14 +79,15 @@ namespace ReadSaveSettingsVPac
                     DPacs = commandLine.Dpac;
                     // Example: "A(5),writesettind(M100),B" gives WriteSettIndAddr "M100" and
                     // leaves "A(5),B". length holds the index of ")", and Remove also drops the
-                    // one character after it, the separating comma.
+                    // one character after it, the separating comma; as the last entry, the comma
+                    // before it is trimmed instead.
                     if (DPacs.ToLower().Contains("writesettind("))
                     {
                         int num2 = DPacs.ToLower().IndexOf("writesettind(");
                         int num3 = DPacs.IndexOf("(", num2) + 1;
                         int length = DPacs.IndexOf(")", num3);
                         WriteSettIndAddr = DPacs.Substring(num3, length - num3);
-                        DPacs = DPacs.Remove(num2, length + 2 - num2);
+                        DPacs = DPacs.Remove(num2, Math.Min(length + 2, DPacs.Length) - num2).TrimEnd(',');
                     }
                     // Both arrays come from the same split, so index i refers to the same entry in
                     // each. "A(5)" gives name "A" and include "5"; an entry without "(" gets "".
@@ -194,6 +195,7 @@ namespace ReadSaveSettingsVPac
                         catch
                         {
                             System.Windows.MessageBox.Show("Something went wrong reading the DPac \"" + DPacName[i] + "\"");
+                            myVariablesSave.Clear();
                             return;
                         }
                         TextBox.Text = "Status: Idle";
@@ -209,7 +211,10 @@ namespace ReadSaveSettingsVPac
                     TextBox.Text = "Status: Creating json file";
                     try
                     {
-                        Common.CreateVariablesJson(saveFileDialog.FileName, myVariablesSave);
+                        if (!Common.CreateVariablesJson(saveFileDialog.FileName, myVariablesSave))
+                        {
+                            throw new IOException();
+                        }
                     }
                     catch
                     {
@@ -247,6 +252,7 @@ namespace ReadSaveSettingsVPac
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show("Something went wrong!\r\n\r\n" + ex.ToString());
+                myVariablesSave.Clear();
                 return;
             }
             TextBox.Text = "Status: Idle";
@@ -343,6 +349,8 @@ namespace ReadSaveSettingsVPac
                         catch
                         {
                             System.Windows.MessageBox.Show("Something went wrong reading the DPac \"" + DPacName[i] + "\"");
+                            myVariablesLoad.Clear();
+                            myVariablesSave.Clear();
                             return;
                         }
                         TextBox.Text = "Status: Idle";
@@ -350,6 +358,7 @@ namespace ReadSaveSettingsVPac
                     // When no definitions were read, the click ends here and nothing is written.
                     if (myVariablesSave.Count == 0)
                     {
+                        myVariablesLoad.Clear();
                         return;
                     }
                     TextBox.Text = "Status: Comparing variable names and move over addresses";
