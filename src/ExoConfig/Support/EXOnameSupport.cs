@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Windows;
 using EXO;
 using static EXO.EXOcom;
 using System.Globalization;
@@ -305,19 +304,16 @@ namespace ExoConfig.Support
                 DataType type;
                 DataClass class_type;
                 UInt32 OutFlags = 0;
-                String ProjDir = projectDir;
-                String ControllerName = controllerName;
-                String VariableName = variableName;
                 // The controller name is prefixed unless already present. Controller "C1" with
                 // "Temp" looks up "C1.Temp", and "C1.Temp" is left unchanged. A null variableName
                 // throws here.
-                if (!VariableName.StartsWith(ControllerName + "."))
+                if (!variableName.StartsWith(controllerName + "."))
                 {
-                    VariableName = ControllerName + "." + VariableName;
+                    variableName = controllerName + "." + variableName;
                 }
                 if (bEXOnameOpen)
                 {
-                    EXOnameRegClientW(ProjDir, out hClient, MsgEntryPoint, out Msgno, 0, UIntPtr.Zero, out OutFlags, null);
+                    EXOnameRegClientW(projectDir, out hClient, MsgEntryPoint, out Msgno, 0, UIntPtr.Zero, out OutFlags, null);
                 }
                 else
                 {
@@ -325,7 +321,7 @@ namespace ExoConfig.Support
                 }
                 int res = EXOnameObjNameToVarAddr(
                     hClient,
-                    VariableName,
+                    variableName,
                     out PLA,
                     out ELA,
                     out Ln,
@@ -435,7 +431,7 @@ namespace ExoConfig.Support
                         readItem.ValueAsString = readItem.RValue.ToString();
                         // Formatted with en-US so the decimal separator is always '.', which the
                         // write path parses regardless of the machine's culture.
-                        readItem.ValueAsString = readItem.RValue.ToString((IFormatProvider)new CultureInfo("en-US"));
+                        readItem.ValueAsString = readItem.RValue.ToString(new CultureInfo("en-US"));
                     }
                     break;
                 case DataType.LOGICType:
@@ -519,8 +515,7 @@ namespace ExoConfig.Support
             int intVal;
             Boolean LogicVal = false;
             UInt32 OutFlags = 0;
-            var DT = variableItem.DataType;
-            switch (DT)
+            switch (variableItem.DataType)
             {
                 case DataType.INTegerType:
                     if (Int16.TryParse(newValue, out ShortVal))
@@ -528,17 +523,17 @@ namespace ExoConfig.Support
                         if (variableItem.DataClass == DataClass.EXOcVPac)
                         {
                             bWriteRes = EXOcom.SIVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcQPac)
                         {
                             bWriteRes = EXOcom.SILL(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcBPac)
                         {
                             bWriteRes = EXOcom.SILB(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                     }
                     else
@@ -555,17 +550,17 @@ namespace ExoConfig.Support
                         if (variableItem.DataClass == DataClass.EXOcVPac)
                         {
                             bWriteRes = EXOcom.SXVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcQPac)
                         {
                             bWriteRes = EXOcom.SXLL(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcBPac)
                         {
                             bWriteRes = EXOcom.SXLB(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (short)ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                ShortVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                     }
                     else
@@ -585,24 +580,24 @@ namespace ExoConfig.Support
                     {
                         SingleVal = BitConverter.ToSingle(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, 0);
                         bWriteRes = EXOcom.SRVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                            (Single)SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                            SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (newValue.ToUpper() == "NEGINF!")
                     {
                         SingleVal = BitConverter.ToSingle(new byte[] { 0x00, 0x00, 0x80, 0xFF }, 0);
                         bWriteRes = EXOcom.SRVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                            (Single)SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                            SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (newValue.ToUpper() == "POSINF!")
                     {
                         SingleVal = BitConverter.ToSingle(new byte[] { 0x00, 0x00, 0x80, 0x7F }, 0);
                         bWriteRes = EXOcom.SRVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                            (Single)SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                            SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (Single.TryParse(newValue, styles, culture, out SingleVal))
                     {
                         bWriteRes = EXOcom.SRVP(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                            (Single)SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                            SingleVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else
                     {
@@ -638,17 +633,17 @@ namespace ExoConfig.Support
                         if (variableItem.DataClass == DataClass.EXOcVPac)
                         {
                             bWriteRes = EXOcom.SHLV(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (int)intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcQPac)
                         {
                             bWriteRes = EXOcom.SHLL(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (int)intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                         else if (variableItem.DataClass == DataClass.EXOcBPac)
                         {
                             bWriteRes = EXOcom.SHLB(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (int)intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                intVal, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                         }
                     }
                     else
@@ -663,22 +658,22 @@ namespace ExoConfig.Support
                     if (variableItem.DataClass == DataClass.EXOcVPac)
                     {
                         bWriteRes = EXOcom.SSLV(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                    (String)newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                    newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (variableItem.DataClass == DataClass.EXOcQPac)
                     {
                         bWriteRes = EXOcom.SSLL(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (String)newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (variableItem.DataClass == DataClass.EXOcBPac)
                     {
                         bWriteRes = EXOcom.SSLB(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr,
-                                (String)newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
+                                newValue, 0x80000000, ref OutFlags, "", UIntPtr.Zero);
                     }
                     else if (variableItem.DataClass == DataClass.EXOcText)
                     {
 						bWriteRes = EXOcom.SSLV(variableItem.PLA, variableItem.ELA, (byte)variableItem.LN, (int)variableItem.Addr, variableItem.DataClass,
-							(String)newValue, 1,  0x80000000, ref OutFlags, "", UIntPtr.Zero);
+							newValue, 1,  0x80000000, ref OutFlags, "", UIntPtr.Zero);
 					}
                     break;
                 default:
@@ -748,22 +743,22 @@ namespace ExoConfig.Support
 			String resultat = "EXOname error!";
 			switch (outflags)
 			{
-				case 0x00000001:
+				case EXOname_MultipleModules:
 					resultat = "Multiple controllers with the EXOline adress.";
 					break;
-				case 0x00000002:
+				case EXOname_ModuleNotFound:
 					resultat = "The controller does not exist.";
 					break;
-				case 0x00000004:
+				case EXOname_DPacNotFound:
 					resultat = "The DPac does not exist.";
 					break;
-				case 0x00000008:
+				case EXOname_TaskNotFound:
 					resultat = "The Task does not exist.";
 					break;
-				case 0x00000010:
+				case EXOname_TextNotFound:
 					resultat = "The Text does not exist.";
 					break;
-				case 0x00000020:
+				case EXOname_VariableNotFound:
 					resultat = "The variable does not exist.";
 					break;
 				default:
