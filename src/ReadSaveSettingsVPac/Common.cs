@@ -143,7 +143,7 @@ namespace ReadSaveSettingsVPac
             if (filenumber != uint.MaxValue)
             {
                 LoadHelper helper = new LoadHelper(mainW);
-                loader.ProgressCallback = (EXOREPSLoader.IREPSProgressCallback)helper;
+                loader.ProgressCallback = helper;
                 try
                 {
                     loader.MoveFromController(path + "\\" + filename, filenumber);
@@ -211,7 +211,7 @@ namespace ReadSaveSettingsVPac
                             // the controller uses for that file.
                             if (item.ln == 1)
                             {
-                                retur = BpacWrite.AddNewVariableStringRightDataTypes(item.name, (short)127, (short)item.cell, item.sValue, item.sLength, true, false);
+                                retur = BpacWrite.AddNewVariableStringRightDataTypes(item.name, 127, (short)item.cell, item.sValue, item.sLength, true, false);
                             }
                             else
                             {
@@ -245,7 +245,7 @@ namespace ReadSaveSettingsVPac
         public static void GetAllVariables(List<VariableItem> myVariables, string path, byte ln, string varInc)
         {
             uint error = 0;
-            EXOintp1.EXOLFile file = EXOintp1.Create.OpenReadEXOLDataFile(path, 2147483648, ref error, "", null);
+            EXOintp1.EXOLFile file = EXOintp1.Create.OpenReadEXOLDataFile(path, 0x80000000, ref error, "", null);
             if (file != null)
             {
                 if (file.IsBPac)

@@ -26,8 +26,7 @@ namespace ReadSaveSettingsVPac
         void IREPSProgressCallback.REPSProgress(double ZeroToOne)
         {
             EXOlib.SyncThread();
-            double zeroToOne = ZeroToOne;
-            parent.pbar.Value = zeroToOne * 100.0;
+            parent.pbar.Value = ZeroToOne * 100.0;
         }
 
         void IREPSErrorCallback.REPSErrorMessage(string msg)
