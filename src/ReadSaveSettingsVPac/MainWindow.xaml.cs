@@ -2,19 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
-using System.IO.Packaging;
 using System.Linq;
-using System.Linq.Expressions;
-using System.Runtime.CompilerServices;
-using System.Timers;
 using System.Windows;
-using System.Windows.Media.Effects;
-using EXO;
-using EXOREPSLoader;
 using Jayrock.Json;
 using Microsoft.Win32;
-using ReadSaveSettingsVPac.Properties;
 using SettingsBPacHandler;
 
 namespace ReadSaveSettingsVPac
@@ -60,8 +51,8 @@ namespace ReadSaveSettingsVPac
             try
             {
                 InitializeComponent();
-                uint num = 0u;
-                CommandLine commandLine = new CommandLine(EXO.EXOintp.Create.ReadCmdLineString(Environment.CommandLine.Trim(), 0u, ref num, "", null));
+                uint outFlags = 0u;
+                CommandLine commandLine = new CommandLine(EXO.EXOintp.Create.ReadCmdLineString(Environment.CommandLine.Trim(), 0u, ref outFlags, "", null));
                 PLA = commandLine.Pla;
                 ELA = commandLine.Ela;
                 PORT = (UIntPtr)commandLine.Port;
@@ -78,27 +69,27 @@ namespace ReadSaveSettingsVPac
                 {
                     DPacs = commandLine.Dpac;
                     // Example: "A(5),writesettind(M100),B" gives WriteSettIndAddr "M100" and
-                    // leaves "A(5),B". length holds the index of ")", and Remove also drops the
+                    // leaves "A(5),B". addrEnd holds the index of ")", and Remove also drops the
                     // one character after it, the separating comma; as the last entry, the comma
                     // before it is trimmed instead.
                     if (DPacs.ToLower().Contains("writesettind("))
                     {
-                        int num2 = DPacs.ToLower().IndexOf("writesettind(");
-                        int num3 = DPacs.IndexOf("(", num2) + 1;
-                        int length = DPacs.IndexOf(")", num3);
-                        WriteSettIndAddr = DPacs.Substring(num3, length - num3);
-                        DPacs = DPacs.Remove(num2, Math.Min(length + 2, DPacs.Length) - num2).TrimEnd(',');
+                        int entryStart = DPacs.ToLower().IndexOf("writesettind(");
+                        int addrStart = DPacs.IndexOf("(", entryStart) + 1;
+                        int addrEnd = DPacs.IndexOf(")", addrStart);
+                        WriteSettIndAddr = DPacs.Substring(addrStart, addrEnd - addrStart);
+                        DPacs = DPacs.Remove(entryStart, Math.Min(addrEnd + 2, DPacs.Length) - entryStart).TrimEnd(',');
                     }
                     // Both arrays come from the same split, so index i refers to the same entry in
                     // each. "A(5)" gives name "A" and include "5"; an entry without "(" gets "".
-                    DPacName = DPacs.Split(new char[1] { ',' });
-                    DPacVarInc = DPacs.Split(new char[1] { ',' });
+                    DPacName = DPacs.Split(',');
+                    DPacVarInc = DPacs.Split(',');
                     for (int i = 0; i < DPacName.Length; i++)
                     {
                         if (DPacName[i].Contains('('))
                         {
-                            DPacName[i] = DPacName[i].Split(new char[1] { '(' })[0];
-                            DPacVarInc[i] = DPacVarInc[i].Split(new char[1] { '(' })[1].Replace(")", "");
+                            DPacName[i] = DPacName[i].Split('(')[0];
+                            DPacVarInc[i] = DPacVarInc[i].Split('(')[1].Replace(")", "");
                         }
                         else
                         {
@@ -173,22 +164,22 @@ namespace ReadSaveSettingsVPac
                             {
                                 TextBox.Text = "Status: Reading file from folder (" + (i + 1) + "/" + DPacName.Length + ")";
                                 // Dots are removed from the revision, so "2.1" gives folder "R21".
-                                string str = mainPath + "\\R" + Common.revision.Replace(".", "");
-                                if (System.IO.File.Exists(str + "\\" + controllerName + "\\" + DPacName[i]))
+                                string revisionFolder = mainPath + "\\R" + Common.revision.Replace(".", "");
+                                if (System.IO.File.Exists(revisionFolder + "\\" + controllerName + "\\" + DPacName[i]))
                                 {
-                                    byte ln2;
-                                    if (Common.GetLnFile(PLA, ELA, ControllerPath, DPacName[i], out ln2))
+                                    byte ln;
+                                    if (Common.GetLnFile(PLA, ELA, ControllerPath, DPacName[i], out ln))
                                     {
-                                        Common.GetAllVariables(myVariablesSave, str + "\\" + controllerName + "\\" + DPacName[i], ln2, DPacVarInc[i]);
+                                        Common.GetAllVariables(myVariablesSave, revisionFolder + "\\" + controllerName + "\\" + DPacName[i], ln, DPacVarInc[i]);
                                     }
                                     else
                                     {
-                                        System.Windows.MessageBox.Show("Can't get Load number on dpac (" + str + "\\" + controllerName + "\\" + DPacName[i] + ")");
+                                        System.Windows.MessageBox.Show("Can't get Load number on dpac (" + revisionFolder + "\\" + controllerName + "\\" + DPacName[i] + ")");
                                     }
                                 }
                                 else
                                 {
-                                    System.Windows.MessageBox.Show("Can't find dpac (" + str + "\\" + controllerName + "\\" + DPacName[i] + ")");
+                                    System.Windows.MessageBox.Show("Can't find dpac (" + revisionFolder + "\\" + controllerName + "\\" + DPacName[i] + ")");
                                 }
                             }
                         }
@@ -327,22 +318,22 @@ namespace ReadSaveSettingsVPac
                             else
                             {
                                 TextBox.Text = "Status: Reading file from folder (" + (i + 1) + "/" + DPacName.Length + ")";
-                                string str = mainPath + "\\R" + Common.revision.Replace(".", "");
-                                if (System.IO.File.Exists(str + "\\" + controllerName + "\\" + DPacName[i]))
+                                string revisionFolder = mainPath + "\\R" + Common.revision.Replace(".", "");
+                                if (System.IO.File.Exists(revisionFolder + "\\" + controllerName + "\\" + DPacName[i]))
                                 {
-                                    byte ln2;
-                                    if (Common.GetLnFile(PLA, ELA, ControllerPath, DPacName[i], out ln2))
+                                    byte ln;
+                                    if (Common.GetLnFile(PLA, ELA, ControllerPath, DPacName[i], out ln))
                                     {
-                                        Common.GetAllVariables(myVariablesSave, str + "\\" + controllerName + "\\" + DPacName[i], ln2, DPacVarInc[i]);
+                                        Common.GetAllVariables(myVariablesSave, revisionFolder + "\\" + controllerName + "\\" + DPacName[i], ln, DPacVarInc[i]);
                                     }
                                     else
                                     {
-                                        System.Windows.MessageBox.Show("Can't get Load number on dpac (" + str + "\\" + controllerName + "\\" + DPacName[i] + ")");
+                                        System.Windows.MessageBox.Show("Can't get Load number on dpac (" + revisionFolder + "\\" + controllerName + "\\" + DPacName[i] + ")");
                                     }
                                 }
                                 else
                                 {
-                                    System.Windows.MessageBox.Show("Can't find dpac (" + str + "\\" + controllerName + "\\" + DPacName[i] + ")");
+                                    System.Windows.MessageBox.Show("Can't find dpac (" + revisionFolder + "\\" + controllerName + "\\" + DPacName[i] + ")");
                                 }
                             }
                         }
@@ -401,14 +392,14 @@ namespace ReadSaveSettingsVPac
                     return;
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
                 TextBox.Text = "Status: Idle";
                 pbar.Value = 0.0;
                 pbar.Maximum = 100.0;
                 myVariablesLoad.Clear();
                 myVariablesSave.Clear();
-                System.Windows.MessageBox.Show("Something went wrong!\r\n\r\n" + e2.ToString());
+                System.Windows.MessageBox.Show("Something went wrong!\r\n\r\n" + ex.ToString());
                 return;
             }
             TextBox.Text = "Status: Idle";
